@@ -51,9 +51,8 @@ namespace MeteorGIS_Configurator
             {
                 if (!File.Exists(arguments[1]))
                 {
-                    // Unlike /auto, this does not set isIniCreation, so a later save copies
-                    // per-shape sections from this empty file and gets none.
                     File.WriteAllText(arguments[1], "");                    
+                    isIniCreation = true;
                 }
                 Show();
                 run(arguments[1]);
