@@ -48,7 +48,7 @@ namespace AstroSpy
         private readonly unsafe float* _partialPower;
         private readonly unsafe float* _power;
 
-        private UnsafeBuffer _partialIQBuffer = UnsafeBuffer.Create(FFTSize, sizeof(Complex));
+        private unsafe UnsafeBuffer _partialIQBuffer = UnsafeBuffer.Create(FFTSize, sizeof(Complex));
         private UnsafeBuffer _powerBuffer = UnsafeBuffer.Create(SpectrumSize, 4);
         private UnsafeBuffer _partialPowerBuffer = UnsafeBuffer.Create(SpectrumSize, 4);
         private readonly int[] _windowState = new int[5];
@@ -503,14 +503,13 @@ namespace AstroSpy
                 try
                 {
                     Start();
+                    playStopButton.Image = Properties.Resources.sdr_stop;
                 }
                 catch (Exception ex)
                 {
                     MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     Stop();
                 }
-                // Runs even after a failed start, when Stop has already cleared _device.
-                playStopButton.Image = Properties.Resources.sdr_stop;
             }
             else
             {
