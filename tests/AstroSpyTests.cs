@@ -77,32 +77,33 @@ namespace ScientificComputing.Tests
             }
         }
 
-        private unsafe float PowerAt(int usableBin)
+        private unsafe float* UsablePower()
         {
-            return ((float*) (UnsafeBuffer) Field("_powerBuffer"))[UsableOffset + usableBin];
+            return (float*) (UnsafeBuffer) Field("_powerBuffer") + UsableOffset;
         }
 
-        private float PeakAfterPlaying(int integrationMinutes)
+        private unsafe float PeakAfterPlaying(int integrationMinutes)
         {
             Find<NumericUpDown>("integTimeNumericUpDown").Value = integrationMinutes;
             Find<Button>("playStopButton").PerformClick();
             Pump(3000);
             Find<Button>("playStopButton").PerformClick();
-            return PowerAt(BinOf1421MHz);
+            return UsablePower()[BinOf1421MHz];
         }
 
         [Fact]
-        public void PlayShowsTheAveragedSpectrumWithItsPeakAt1421MHzAndStopEndsIt()
+        public unsafe void PlayShowsTheAveragedSpectrumWithItsPeakAt1421MHzAndStopEndsIt()
         {
             var spectrum = Find<SpectrumAnalyzer>("spectrumAnalyzer");
             Find<Button>("playStopButton").PerformClick();
             Pump(1000);
 
             Assert.Matches(@"^Average Power: -\d+\.\d{4} dBFS$", spectrum.StatusText);
+            var power = UsablePower();
             var peak = 0;
             for (var i = 0; i < UsableLength; i++)
             {
-                peak = PowerAt(i) > PowerAt(peak) ? i : peak;
+                peak = power[i] > power[peak] ? i : peak;
             }
             Assert.Equal(BinOf1421MHz, peak);
 
