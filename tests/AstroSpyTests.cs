@@ -15,6 +15,7 @@ namespace ScientificComputing.Tests
     /// Drives MainForm as Program creates it, its controls found by name, with a recording of
     /// real samples at 20 MS/s that the test writes and hands to the receiver stand-in.
     /// </summary>
+    [Collection("Forms")]
     public class AstroSpyTests : IDisposable
     {
         private const int BlockLength = 65536;

@@ -1,14 +1,18 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Windows.Forms;
+using MeteorGIS_Configurator;
 using Xunit;
 
 namespace ScientificComputing.Tests
 {
     /// <summary>
     /// Runs the built MeteorGIS_Configurator.exe with /auto under mono, in a temporary folder
-    /// that holds a copy of the definition file, as a user starts it from a script.
+    /// that holds a copy of the definition file, as a user starts it from a script; Save with
+    /// no file loaded runs Form1 in this process, so it never runs beside AstroSpy's forms.
     /// </summary>
+    [Collection("Forms")]
     public class MeteorGISAutoTests : IDisposable
     {
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "mgis-" + Guid.NewGuid().ToString("N"));
@@ -55,8 +59,7 @@ namespace ScientificComputing.Tests
         [Fact]
         public void AutoOnAnExistingFileFillsMissingOptionsDropsUnknownOnesAndKeepsShapes()
         {
-            // A folder the configurator has run in before: default.ini is there already.
-            File.WriteAllText(Path.Combine(_folder, "default.ini"), "");
+            // A folder the configurator has not run in before: this start creates default.ini.
             var old = Defaults.Replace("quality=90\r\n", "").Replace("stationName=MyStation", "stationName=Paris\r\nretired=1")
                 + "[Shape1]\r\nfile=rivers.shp\r\ncolor=#0000FF\r\nthickness=2\r\nvisible=no\r\n";
             var ini = Path.Combine(_folder, "station.ini");
@@ -67,6 +70,47 @@ namespace ScientificComputing.Tests
             Assert.Equal(old, File.ReadAllText(ini + ".bak"));
             Assert.Equal(Defaults.Replace("MyStation", "Paris") + "[Shape1]\r\nfile=rivers.shp\r\ncolor=#0000FF\r\nthickness=2\r\nvisible=no\r\n",
                 File.ReadAllText(ini));
+        }
+
+        [Fact]
+        public void AutoOnAFileWithoutTheIniExtensionKeepsABackup()
+        {
+            var ini = Path.Combine(_folder, "station.cfg");
+            File.WriteAllText(ini, Defaults);
+
+            Assert.Equal(1, RunAuto("station.cfg"));
+
+            Assert.Equal(Defaults, File.ReadAllText(ini + ".bak"));
+            Assert.Equal(Defaults, File.ReadAllText(ini));
+        }
+
+        [Fact]
+        public void SaveWithNoFileLoadedAsksWhereToSave()
+        {
+            // The start's open dialog and the one Save shows are cancelled as soon as they open.
+            var dialogs = 0;
+            var timer = new Timer { Interval = 200 };
+            timer.Tick += (sender, e) =>
+            {
+                foreach (Form form in Application.OpenForms)
+                {
+                    if (form.Modal)
+                    {
+                        dialogs++;
+                        form.Close();
+                        break;
+                    }
+                }
+            };
+            timer.Start();
+            using (var configurator = new Form1())
+            {
+                var file = (ToolStripMenuItem) ((MenuStrip) configurator.Controls["menuStrip2"]).Items["fileToolStripMenuItem"];
+                file.DropDownItems["saveToolStripMenuItem1"].PerformClick();
+            }
+            timer.Dispose();
+
+            Assert.Equal(2, dialogs);
         }
 
         [Fact]

@@ -40,7 +40,6 @@ namespace MeteorGIS_Configurator
             if (!File.Exists("default.ini"))
             {
                 File.WriteAllText("default.ini", "");
-                isIniCreation = true;
             }
 
             // Element 0 is the program path. One argument opens or creates that ini and shows the
@@ -164,6 +163,7 @@ namespace MeteorGIS_Configurator
             if (!File.Exists("defaultENG_configurator.mgis"))
             {
                 MessageBox.Show("No file");
+                Environment.Exit(0);
             }
             string[] lines = File.ReadAllLines("defaultENG_configurator.mgis");
             // The first line must contain "programVersion"; the text after its "=" becomes the
@@ -171,7 +171,7 @@ namespace MeteorGIS_Configurator
             if (!lines[0].Contains("programVersion"))
             {
                 MessageBox.Show("defaultENG_configurator.mgis is not a MeteorGIS valid configuration file", "Fatal Error");
-                Application.Exit();
+                Environment.Exit(0);
             }
             else
             {
@@ -533,9 +533,10 @@ namespace MeteorGIS_Configurator
                     cmb.Items.Add(p);
                 }
                 // FindString matches the start of an item, ignoring case, and takes the first.
-                // With no match it gives -1 and nothing is selected.
+                // With no match it gives -1, nothing is selected and the ini value stays as text.
                 int idx = cmb.FindString(iniVal);
                 cmb.SelectedIndex = idx;
+                if (idx < 0) { cmb.Text = iniVal; }
                 opt = cmb;
             }
             //MULTI CHECKBOX
@@ -811,7 +812,7 @@ namespace MeteorGIS_Configurator
         {
             if (File.Exists(file))
             {
-                File.Copy(file, file.Replace(".ini",".ini.bak"), true);
+                File.Copy(file, file + ".bak", true);
             }
             string output = "";
 
@@ -845,11 +846,9 @@ namespace MeteorGIS_Configurator
 
             //for shapes
 
-            if (isIniCreation)
+            if (isIniCreation || loadedIni == "")
             {
-                // isIniCreation also becomes true when default.ini is created at startup, whatever
-                // file is then edited. In that case the bundled default shapes are written instead
-                // of the loaded file's own.
+                // A new file, or none loaded, gets the bundled default shapes.
                 output += Resources.DefaultShapes;
             }
             else
@@ -1013,6 +1012,7 @@ namespace MeteorGIS_Configurator
                         return;
                     }
 
+                    isIniCreation = false;
                     run(filePath);
                 }
             }
@@ -1041,7 +1041,7 @@ namespace MeteorGIS_Configurator
                     // A line of fourteen underscores also contains the thirteen that
                     // readConfigurationFile looks for.
                     if (line.Contains("______________")) { break; }
-                    message += line.Substring(1, line.Length - 1) + "\r\n";
+                    message += (line.Length > 0 ? line.Substring(1, line.Length - 1) : "") + "\r\n";
                 }
             }
            
@@ -1051,6 +1051,7 @@ namespace MeteorGIS_Configurator
 
         private void saveToolStripMenuItem1_Click(object sender, EventArgs e)
         {
+            if (loadedIni == "") { saveToolStripMenuItem_Click(sender, e); return; }
             writeIni(loadedIni);
         }
     }
