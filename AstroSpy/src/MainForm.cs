@@ -25,7 +25,7 @@ namespace AstroSpy
         private Label label7;
         private NumericUpDown minYNumericUpDown;
         private NumericUpDown maxYNumericUpDown;
-        private Button sceenshotButton;
+        private Button screenshotButton;
         private Label label2;
         private Label label1;
         private NumericUpDown integTimeNumericUpDown;
@@ -91,7 +91,7 @@ namespace AstroSpy
             rfGainLabel = new Label();
             spectrumAnalyzer = new SpectrumAnalyzer();
             playStopButton = new Button();
-            sceenshotButton = new Button();
+            screenshotButton = new Button();
             saveCSVButton = new Button();
             settingsTableLayoutPanel.SuspendLayout();
             ((ISupportInitialize) rfGainTrackBar).BeginInit();
@@ -128,7 +128,7 @@ namespace AstroSpy
             settingsTableLayoutPanel.Controls.Add(label7, 6, 0);
             settingsTableLayoutPanel.Controls.Add(maxYNumericUpDown, 7, 0);
             settingsTableLayoutPanel.Controls.Add(minYNumericUpDown, 5, 0);
-            settingsTableLayoutPanel.Controls.Add(sceenshotButton, 15, 0);
+            settingsTableLayoutPanel.Controls.Add(screenshotButton, 15, 0);
             settingsTableLayoutPanel.Controls.Add(label1, 1, 0);
             settingsTableLayoutPanel.Controls.Add(label2, 3, 0);
             settingsTableLayoutPanel.Controls.Add(integTimeNumericUpDown, 2, 0);
@@ -327,17 +327,17 @@ namespace AstroSpy
             playStopButton.TabIndex = 0;
             playStopButton.Click += playStopButton_Click;
             // 
-            // sceenshotButton
+            // screenshotButton
             // 
-            sceenshotButton.Anchor = AnchorStyles.None;
-            sceenshotButton.FlatAppearance.BorderSize = 0;
-            sceenshotButton.FlatStyle = FlatStyle.Flat;
-            sceenshotButton.Image = Properties.Resources.camera;
-            sceenshotButton.Location = new Point(941, 3);
-            sceenshotButton.Name = "sceenshotButton";
-            sceenshotButton.Size = new Size(30, 29);
-            sceenshotButton.TabIndex = 0;
-            sceenshotButton.Click += sceenshotButton_Click;
+            screenshotButton.Anchor = AnchorStyles.None;
+            screenshotButton.FlatAppearance.BorderSize = 0;
+            screenshotButton.FlatStyle = FlatStyle.Flat;
+            screenshotButton.Image = Properties.Resources.camera;
+            screenshotButton.Location = new Point(941, 3);
+            screenshotButton.Name = "screenshotButton";
+            screenshotButton.Size = new Size(30, 29);
+            screenshotButton.TabIndex = 0;
+            screenshotButton.Click += screenshotButton_Click;
             // 
             // saveCSVButton
             // 
@@ -414,7 +414,7 @@ namespace AstroSpy
             _device.UsePacking = Utils.GetBooleanSetting("core.usePacking");
             _device.BiasTeeEnabled = Utils.GetBooleanSetting("core.useBiasTee");
 
-            spectrumAnalyzer.CenterFrequency = (long) _device.Frequency;
+            spectrumAnalyzer.CenterFrequency = _device.Frequency;
             // A real-sampled signal has a bandwidth of half the sample rate, and only the usable
             // share of it is shown.
             spectrumAnalyzer.SpectrumWidth = (int) (_device.SampleRate*0.5*_usableBandwidthRatio);
@@ -570,7 +570,7 @@ namespace AstroSpy
             spectrumAnalyzer.SpectrumStyle = AvailableStyles[displayStyleComboBox.SelectedIndex];
         }
 
-        private void sceenshotButton_Click(object sender, EventArgs e)
+        private void screenshotButton_Click(object sender, EventArgs e)
         {
             var sfd = new SaveFileDialog { Filter = "PNG files|*.png" };
             sfd.FileName = "astrospy-" + DateTime.Now.ToString("yyyy_MM_dd__HH_mm_ss") + ".png";
@@ -636,7 +636,7 @@ namespace AstroSpy
             var bw = _device.SampleRate * 0.5 * _usableBandwidthRatio;
             var lowerOffset = _device.Frequency - bw * 0.5;
             var upperOffset = _device.Frequency + bw * 0.5;
-            var threeQuarterSampleRate = _device.SampleRate / 4U;
+            var quarterSampleRate = _device.SampleRate / 4U;
 
             // Compute forward FFT
             Fourier.ForwardTransform(_partialIQ, FFTSize, false);
@@ -655,9 +655,9 @@ namespace AstroSpy
             var harmonic = (uint) lowerOffset;
             while (harmonic < upperOffset)
             {
-                // Rounds harmonic to the nearest multiple of threeQuarterSampleRate, so each loop
+                // Rounds harmonic to the nearest multiple of quarterSampleRate, so each loop
                 // pass notches at most one multiple that falls inside the usable band.
-                var delta = (harmonic + (threeQuarterSampleRate >> 1)) / threeQuarterSampleRate * threeQuarterSampleRate;
+                var delta = (harmonic + (quarterSampleRate >> 1)) / quarterSampleRate * quarterSampleRate;
                 if (delta >= lowerOffset && delta <= upperOffset)
                 {
                     // Maps an absolute frequency to a bin inside the usable span, scaled by
@@ -665,7 +665,7 @@ namespace AstroSpy
                     var index = (int) ((delta - lowerOffset)/bw*usableLength);
                     Notch(buffer, index);
                 }
-                harmonic += threeQuarterSampleRate;
+                harmonic += quarterSampleRate;
             }
 
             // Store FFT in result buffer
