@@ -277,9 +277,9 @@ namespace MeteorGIS_Configurator
             }
 
 
-            var mN_readIniOptions = new List<string>();
-            var mN_readIniValues = new List<string>();
-            var mN_readIniTabs = new List<string>();
+            var orderedIniOptions = new List<string>();
+            var orderedIniValues = new List<string>();
+            var orderedIniTabs = new List<string>();
             for (i = 0; i < readConfOptions.Count; i++) //reorder foreach in ini
             {
                 if (!readConfTabs[i].Contains("Shape") || readConfTabs[i].Contains("Shapes"))
@@ -288,9 +288,9 @@ namespace MeteorGIS_Configurator
                     // option.
                     int idx = readIniOptions.FindIndex(x => x == readConfOptions[i]);
 
-                    mN_readIniOptions.Add(readIniOptions[idx]);
-                    mN_readIniValues.Add(readIniValues[idx]);
-                    mN_readIniTabs.Add(readIniTabs[idx]);
+                    orderedIniOptions.Add(readIniOptions[idx]);
+                    orderedIniValues.Add(readIniValues[idx]);
+                    orderedIniTabs.Add(readIniTabs[idx]);
                 }
             }
 
@@ -299,15 +299,15 @@ namespace MeteorGIS_Configurator
             {
                 if (readIniTabs[i].Contains("Shape") && !readIniTabs[i].Contains("Shapes"))
                 {
-                    mN_readIniOptions.Add(readIniOptions[i]);
-                    mN_readIniValues.Add(readIniValues[i]);
-                    mN_readIniTabs.Add(readIniTabs[i]);
+                    orderedIniOptions.Add(readIniOptions[i]);
+                    orderedIniValues.Add(readIniValues[i]);
+                    orderedIniTabs.Add(readIniTabs[i]);
                 }
             }
 
-            readIniOptions = mN_readIniOptions;
-            readIniValues = mN_readIniValues;
-            readIniTabs = mN_readIniTabs;
+            readIniOptions = orderedIniOptions;
+            readIniValues = orderedIniValues;
+            readIniTabs = orderedIniTabs;
         }
 
         /// <summary>
@@ -826,7 +826,7 @@ namespace MeteorGIS_Configurator
                     {
                         if (gb.GetType() == typeof(GroupBox))
                         {
-                            output += ((GroupBox)gb).Text + "=" + extractValue(((GroupBox)gb)) + "\r\n";
+                            output += gb.Text + "=" + extractValue(gb) + "\r\n";
                         }
                     }
                 }
@@ -838,7 +838,7 @@ namespace MeteorGIS_Configurator
                         // sections are written below.
                         if (gb.GetType() == typeof(GroupBox) && !gb.Text.Contains("Shape"))
                         {
-                            output += ((GroupBox)gb).Text + "=" + extractValue(((GroupBox)gb)) + "\r\n";
+                            output += gb.Text + "=" + extractValue(gb) + "\r\n";
                         }
                     }
                 }
@@ -888,14 +888,6 @@ namespace MeteorGIS_Configurator
             string value;
 
             Control opt = null;
-            if (gb.GetType() == typeof(GroupBox))
-            {
-                gb = (GroupBox)gb;
-            }
-            if (gb.GetType() == typeof(Panel))
-            {
-                gb = (Panel)gb;
-            }
 
             foreach (Control c in gb.Controls)
             {
